@@ -13,10 +13,12 @@ namespace Dfx.Sdk
         {
             if (error != IntPtr.Zero)
             {
-                var ptr = NativeMethods.dfx_error_message(error);
+                // The message lives in the error object, so it is copied before the object is
+                // destroyed.
+                var message = Marshal.PtrToStringAnsi(NativeMethods.dfx_error_message(error));
                 NativeMethods.dfx_error_destroy(error);
 
-                throw new Exception(Marshal.PtrToStringAnsi(ptr));
+                throw new Exception(message);
             }
 
         }

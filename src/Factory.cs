@@ -123,8 +123,6 @@ namespace Dfx.Sdk
         {
             var ptr = NativeMethods.dfx_collector_create(_ptr);
 
-            Error.CheckAndThrow(_error);
-
             // The returned Collector owns the native pointer and destroys it on dispose.
             return new Collector(ptr);
         }
