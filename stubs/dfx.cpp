@@ -456,16 +456,19 @@ static dfx_bool Rate(const Frame* frame, bool optical, int feedback_max_size, ch
     return *rating > 0;
 }
 
-static dfx_bool Metrics(const Frame* frame, std::vector<float> metrics, int array_size, float* array,
-                        int* number_metrics)
+// Quality metrics: mean level, contrast and sharpness; optical: mean level, range and clipped part.
+static dfx_bool Metrics(const Frame* frame, bool optical, int array_size, float* array, int* number_metrics)
 {
     *number_metrics = 0;
-    if (!frame || !Measure(*frame).pixels)
+    Stats s;
+    if (!frame || !(s = Measure(*frame)).pixels)
     {
         return 0;
     }
-    *number_metrics = std::min((int)metrics.size(), std::max(0, array_size));
-    std::copy(metrics.begin(), metrics.begin() + *number_metrics, array);
+    float metrics[] = {(float)s.mean, (float)(optical ? s.range : s.contrast),
+                       (float)(optical ? s.clipped : s.sharpness)};
+    *number_metrics = std::min(3, std::max(0, array_size));
+    std::copy(metrics, metrics + *number_metrics, array);
     return 1;
 }
 
@@ -1233,7 +1236,11 @@ DFX_API int dfx_collector_extract_channels(Collector* collector, Frame* frame, d
     for (const Face& face : frame->faces)
     {
         auto found = frame->regions.find(face.id);
-        for (const Region& region : found == frame->regions.end() ? std::vector<Region>() : found->second)
+        if (found == frame->regions.end())
+        {
+            continue;
+        }
+        for (const Region& region : found->second)
         {
             names += " " + face.id + ":" + region.name;
             std::vector<double> sums(frame->channels, 0);
@@ -1454,15 +1461,13 @@ DFX_API void dfx_frame_get_region_histogram(Frame* frame, const char* face_id, c
 DFX_API dfx_bool dfx_frame_get_quality_metrics(Frame* frame, float iso, float exposure, int array_size, float* array,
                                                int* number_metrics)
 {
-    Stats s = frame ? Measure(*frame) : Stats();
-    return Metrics(frame, {(float)s.mean, (float)s.contrast, (float)s.sharpness}, array_size, array, number_metrics);
+    return Metrics(frame, false, array_size, array, number_metrics);
 }
 
 DFX_API dfx_bool dfx_frame_get_optical_quality_metrics(Frame* frame, int array_size, float* array,
                                                        int* number_metrics)
 {
-    Stats s = frame ? Measure(*frame) : Stats();
-    return Metrics(frame, {(float)s.mean, (float)s.range, (float)s.clipped}, array_size, array, number_metrics);
+    return Metrics(frame, true, array_size, array, number_metrics);
 }
 
 DFX_API dfx_bool dfx_frame_get_star_rating(Frame* frame, int feedback_max_size, char* feedback_response, int* rating)
