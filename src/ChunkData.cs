@@ -99,12 +99,14 @@ namespace Dfx.Sdk
         protected virtual void Dispose(bool disposing)
         {
             // The flag keeps dfx_chunk_data_destroy from running twice when Dispose is followed by
-            // the finalizer or by a second Dispose call.
+            // the finalizer or by a second Dispose call. The cleared pointer makes Payload return
+            // null afterwards.
             if (!disposed)
             {
                 if (_ptr != IntPtr.Zero)
                 {
                     NativeMethods.dfx_chunk_data_destroy(_ptr);
+                    _ptr = IntPtr.Zero;
                 }
 
                 disposed = true;

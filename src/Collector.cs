@@ -265,7 +265,7 @@ namespace Dfx.Sdk
 
                 if (!ready)
                 {
-                    throw new ArgumentException($"Could not check if chunk is ready", new ArgumentException(LastErrorMessage));
+                    return false;
                 }
 
                 return ready;

@@ -63,8 +63,11 @@ namespace Dfx.Sdk.Tests
             collector.ForceComplete();
 
             Assert.True(collector.ChunkReady);
-            var payload = collector.ChunkData.Payload;
+            var chunk = collector.ChunkData;
+            var payload = chunk.Payload;
             Assert.Equal((1u, 1u), (payload.EndFrame, payload.NumberChunks));
+            chunk.Dispose();
+            Assert.Null(chunk.Payload);
             Assert.Equal(Collector.State.COMPLETED, collector.CurrentState);
         }
 
@@ -105,7 +108,7 @@ namespace Dfx.Sdk.Tests
             Assert.Throws<Exception>(() => collector.StartCollection());
             Assert.Throws<Exception>(() => collector.DefineRegions(withoutFace));
             Assert.Throws<Exception>(() => collector.ExtractChannels(withoutFace));
-            Assert.Throws<ArgumentException>(() => collector.ChunkReady);
+            Assert.False(collector.ChunkReady);
             Assert.Null(collector.ChunkData);
         }
     }
