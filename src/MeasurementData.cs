@@ -42,11 +42,9 @@ namespace Dfx.Sdk {
         private void VectorDoubleCallbackHandler(IntPtr client_data, UInt32 data_length, IntPtr data)
         {
             List<double> vector = ((GCHandle)client_data).Target as List<double>;
-            {
-                double[] array = new double[data_length];
-                Marshal.Copy(data, array, 0, array.Length);
-                vector.AddRange(array);
-            }
+            double[] array = new double[data_length];
+            Marshal.Copy(data, array, 0, array.Length);
+            vector.AddRange(array);
         }
 
         public double[] Data { get => GetDataFct(); }
@@ -75,21 +73,20 @@ namespace Dfx.Sdk {
 
         private double[] GetDataFct()
         {
-            dfx_vector_double_callback_handler callback_ = VectorDoubleCallbackHandler;
-            List<double> stringlist = new List<double>();
+            List<double> values = new List<double>();
             // This handle lets native code carry the list back to the callback. It has to stay
             // allocated until the native call returns.
-            GCHandle handle = GCHandle.Alloc(stringlist);
+            GCHandle handle = GCHandle.Alloc(values);
             NativeMethods.dfx_measurement_data_get_data(
                 _ptr,
-                callback_,
+                VectorDoubleCallbackHandler,
                 GCHandle.ToIntPtr(handle),
                 out _error);
             // The handle is freed before the error check so that a thrown exception does not leak
             // it.
             handle.Free();
             Error.CheckAndThrow(_error);
-            return stringlist.ToArray();
+            return values.ToArray();
         }
         #endregion
 
