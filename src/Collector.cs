@@ -263,11 +263,6 @@ namespace Dfx.Sdk
                 bool ready = NativeMethods.dfx_collector_is_chunk_ready(_ptr, out _error);
                 Error.CheckAndThrow(_error);
 
-                if (!ready)
-                {
-                    return false;
-                }
-
                 return ready;
             }
         }
