@@ -278,13 +278,13 @@ namespace Dfx.Sdk
         internal static extern void dfx_factory_set_property(IntPtr factory, [MarshalAs(UnmanagedType.LPStr)] string key, [MarshalAs(UnmanagedType.LPStr)] string value, out IntPtr out_error);
 
         [DllImport(_dllname, CharSet = CharSet.Ansi, BestFitMapping = false, ThrowOnUnmappableChar = true)]
-        internal static extern void dfx_factory_get_property(IntPtr factory, [MarshalAs(UnmanagedType.LPStr)] string key, dfx_string_callback_handler handler, IntPtr factory_data, out IntPtr out_error);
+        internal static extern void dfx_factory_get_property(IntPtr factory, [MarshalAs(UnmanagedType.LPStr)] string key, dfx_string_callback_handler handler, IntPtr client_data, out IntPtr out_error);
 
         [DllImport(_dllname, CharSet = CharSet.Ansi, BestFitMapping = false, ThrowOnUnmappableChar = true)]
         internal static extern void dfx_factory_remove_property(IntPtr factory, [MarshalAs(UnmanagedType.LPStr)] string key, out IntPtr out_error);
 
         [DllImport(_dllname)]
-        internal static extern void dfx_factory_get_valid_properties(IntPtr factory, dfx_string_callback_handler handler, IntPtr factory_data, out IntPtr out_error);
+        internal static extern void dfx_factory_get_valid_properties(IntPtr factory, dfx_string_callback_handler handler, IntPtr client_data, out IntPtr out_error);
 
         /// <summary>
         /// buflen should equal studybuf.Length. The array is pinned only for the length of the
